@@ -1,0 +1,27 @@
+using System.Runtime.InteropServices;
+
+namespace Lanvavia.MapPreviewMaker.Runtime.Tiles
+{
+    /// <summary>
+    /// Pack=1 keeps the fields unpadded. PixelHeight is the art height used for bottom alignment.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential, Pack=1)]
+	internal struct GroundTile
+	{
+		public ushort SinkDepth;
+		public ushort SpeedModifier;
+		public ushort TerrainStyle;
+		public ushort PixelHeight;
+
+		public byte FrameMask;
+
+		public uint Reserved1;
+		public ushort Reserved2;
+		public byte Reserved3;
+	}
+
+    internal class GroundTiles
+    {
+        public GroundTile[] Tiles;
+    }
+}

@@ -10,16 +10,22 @@ namespace plugin
 		/// </summary>
 		abstract public void Show(object sender, System.EventArgs e);
 		abstract public string GetName();
-		abstract public int GetPluginType();
+		abstract public PluginTypes GetPluginType();
 		/// <summary>
-		/// With ref, an implementation may replace the caller's StatusBar reference.
+		/// The host hands in its StatusBar and the game folder.
 		/// </summary>
-		abstract public TabPage GetTab(ref StatusBar statusBar);
+		abstract public TabPage GetTab(MainProgramInfoType MainProgramInfo);
 		
 		public enum PluginTypes
 		{
 			Windowed,
 			Tabbed
+		}
+
+		public struct MainProgramInfoType
+		{
+			public StatusBar statusBar;
+			public string sLanvaviaFolder;
 		}
 	}
 }

@@ -295,15 +295,15 @@ namespace MinimapMakerPlugin
 
 			PreviewTool previewTool = new PreviewTool();
 			
-			PreviewType previewType = PreviewType.TerrainActorObject;
+			PreviewType previewType = PreviewType.Web;
 
 			if (this.radioButtonHighQuality.Checked)
 			{
-				previewType = PreviewType.TerrainActorObject;
+				previewType = PreviewType.Web;
 			}
 			else
 			{
-				previewType = PreviewType.TerrainObject;
+				previewType = PreviewType.Game;
 			}
 
 			int nMapNum = this.mapList[this.listBoxMaps.SelectedIndex];

@@ -27,7 +27,7 @@ namespace MinimapMakerPlugin
 
 		public override PluginType GetPluginType()
 		{
-			return PluginType.GUI;
+			return PluginType.Tabbed;
 		}
 
 		/// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Runtime.InteropServices;
 
 namespace Lanvavia.MapPreviewMaker.Runtime.Maps
@@ -42,6 +43,22 @@ namespace Lanvavia.MapPreviewMaker.Runtime.Maps
     {
         public MapLow[,] Low;
         public MapHigh[] High;
+
+        /// <summary>
+        /// Reads 512 by 512 MapLow records, then the rest of the stream as MapHigh records. The
+        /// stream is left open.
+        /// </summary>
+        public MapStore(Stream stream)
+        {
+            MemoryStream memory = new MemoryStream();
+            stream.CopyTo(memory);
+            byte[] data = memory.ToArray();
+
+            Low = new MapLow[512, 512];
+            RecordReader.Copy(data, 0, Low);
+
+            High = RecordReader.Read<MapHigh>(data, Marshal.SizeOf(typeof(MapLow)) * Low.Length);
+        }
 
         private static void Split(uint original, out uint top, out uint bottom)
         {

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Runtime.InteropServices;
 
 namespace Lanvavia.MapPreviewMaker.Runtime.Tiles
@@ -23,5 +24,13 @@ namespace Lanvavia.MapPreviewMaker.Runtime.Tiles
     internal class GroundTiles
     {
         public GroundTile[] Tiles;
+
+        /// <summary>
+        /// Reads ground.dat in the game folder. Tiles[0] is tile id 1.
+        /// </summary>
+        public GroundTiles(string gameDirectory)
+        {
+            Tiles = RecordReader.Read<GroundTile>(File.ReadAllBytes(Path.Combine(gameDirectory, "ground.dat")), 0);
+        }
     }
 }

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Runtime.InteropServices;
 
 namespace Lanvavia.MapPreviewMaker.Runtime.Tiles
@@ -23,5 +24,13 @@ namespace Lanvavia.MapPreviewMaker.Runtime.Tiles
     internal class WallTiles
     {
         public WallTile[] Tiles;
+
+        /// <summary>
+        /// Reads wall.dat in the game folder. Tiles[i] is wall id i.
+        /// </summary>
+        public WallTiles(string gameDirectory)
+        {
+            Tiles = RecordReader.Read<WallTile>(File.ReadAllBytes(Path.Combine(gameDirectory, "wall.dat")), 0);
+        }
     }
 }

@@ -506,7 +506,7 @@ namespace Lanvavia.MapPreviewMaker.Runtime
 
         private void InitializeDrawing()
         {
-            backBuffer         = new Bitmap(ViewWidth, ViewHeight, PixelFormat.Format16bppRgb565);
+            backBuffer         = new Bitmap(ViewWidth, ViewHeight, PixelFormat.Format32bppRgb);
             backBufferGraphics = Graphics.FromImage(backBuffer);
             // Holds at most 11 groups by 2048 tiles. It fills lazily and is never released.
             tiles              = new Bitmap[11, 2048];

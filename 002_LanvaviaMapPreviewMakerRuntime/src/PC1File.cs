@@ -12,8 +12,8 @@ namespace Lanvavia.MapPreviewMaker.Runtime
         }
 
         /// <summary>
-        /// Decodes run-length rows of RGB565 pixels and closes the stream. The file has a 32-byte
-        /// header plus extraHeader skipped bytes.
+        /// Decodes run-length rows of RGB565 pixels into 32bpp ARGB and closes the stream. The file
+        /// has a 32-byte header plus extraHeader skipped bytes.
         /// </summary>
         public static unsafe Bitmap GetBitmap(Stream pc1Stream)
         {
@@ -46,12 +46,12 @@ namespace Lanvavia.MapPreviewMaker.Runtime
                     pc1Stream.Seek(extraHeader, SeekOrigin.Current);
                 }
 
-                Bitmap bm = new Bitmap((int)width, (int)height, PixelFormat.Format16bppRgb565);
-                BitmapData bd = bm.LockBits(new Rectangle(0, 0, (int)width, (int)height), ImageLockMode.WriteOnly, PixelFormat.Format16bppRgb565);
+                Bitmap bm = new Bitmap((int)width, (int)height, PixelFormat.Format32bppArgb);
+                BitmapData bd = bm.LockBits(new Rectangle(0, 0, (int)width, (int)height), ImageLockMode.WriteOnly, PixelFormat.Format32bppArgb);
 
-                ushort* p = (ushort*)bd.Scan0;
-                ushort* start = p;
-                ushort* end = start + (long)(bd.Stride / 2) * (long)height;
+                uint* p = (uint*)bd.Scan0;
+                uint* start = p;
+                uint* end = start + (long)(bd.Stride / 4) * (long)height;
 
                 ushort chunkType;
                 ushort count;
@@ -101,7 +101,13 @@ namespace Lanvavia.MapPreviewMaker.Runtime
 
                                 for (ushort i = 0; i < count; ++i)
                                 {
-                                    *p = reader.ReadUInt16();
+                                    // Each 5 or 6 bit channel is widened to 8 bits by repeating
+                                    // its top bits, and the pixel is made opaque.
+                                    uint c = reader.ReadUInt16();
+                                    uint r = (c >> 11) & 0x1F;
+                                    uint g = (c >> 5) & 0x3F;
+                                    uint b = c & 0x1F;
+                                    *p = 0xFF000000 | (((r << 3) | (r >> 2)) << 16) | (((g << 2) | (g >> 4)) << 8) | ((b << 3) | (b >> 2));
                                     ++p;
                                 }
                                 continue;
@@ -112,7 +118,7 @@ namespace Lanvavia.MapPreviewMaker.Runtime
                                 // Moves to the start of the next row. Stride can include padding,
                                 // so the step is the pixels per stride minus those already
                                 // written.
-                                p += (bd.Stride / 2 - index);
+                                p += (bd.Stride / 4 - index);
                                 index = 0;
                                 continue;
                             }

@@ -338,7 +338,10 @@ namespace MinimapMakerPlugin
 				string mapImage = this.sLanvaviaFolder + @"\artdir\0\4"  + nMapNum + ".bmp";
 				string mapThumb = this.sLanvaviaFolder + @"\artdir\0\4" + nMapNum + ".pc1";
 
-				bmp.Save(mapImage, System.Drawing.Imaging.ImageFormat.Bmp);
+				using (FileStream mapStream = File.Create(mapImage))
+				{
+					bmp.Save(mapStream, System.Drawing.Imaging.ImageFormat.Bmp);
+				}
 				// The old .pc1 thumbnail is removed after the new bitmap is saved, so a failed
 				// save leaves it untouched.
 				if (File.Exists(mapThumb)) //delete the old thumbnail if it exists

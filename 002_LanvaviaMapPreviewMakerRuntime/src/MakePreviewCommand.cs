@@ -12,7 +12,7 @@ namespace Lanvavia.MapPreviewMaker.Runtime
     /// Builds one preview, rendering each section into the back buffer and scaling it into the
     /// composite image. The map is a fixed 512 by 512 tile grid.
     /// </summary>
-    internal sealed class MakePreviewCommand
+    internal sealed class MakePreviewCommand : IDisposable
     {
         private int        ViewXSections      = 4;
         private int        ViewYSections      = 4;
@@ -62,10 +62,11 @@ namespace Lanvavia.MapPreviewMaker.Runtime
             ground  = new GroundTiles(GameDirectory);
             wall    = new WallTiles(GameDirectory);
             
-            // The stream stays open after the constructor returns.
-            Stream fileStream = File.OpenRead(mapFile);
-            
-            store   = new MapStore(fileStream);
+            // The map is read whole, so the stream is closed when the constructor returns.
+            using (Stream fileStream = File.OpenRead(mapFile))
+            {
+                store   = new MapStore(fileStream);
+            }
 
             switch (type)
             {
@@ -508,7 +509,7 @@ namespace Lanvavia.MapPreviewMaker.Runtime
         {
             backBuffer         = new Bitmap(ViewWidth, ViewHeight, PixelFormat.Format32bppRgb);
             backBufferGraphics = Graphics.FromImage(backBuffer);
-            // Holds at most 11 groups by 2048 tiles. It fills lazily and is never released.
+            // Holds at most 11 groups by 2048 tiles. It fills lazily and is released by Dispose.
             tiles              = new Bitmap[11, 2048];
 
             transparency = new ImageAttributes();
@@ -565,6 +566,36 @@ namespace Lanvavia.MapPreviewMaker.Runtime
             compositeGraphics.Dispose();
 
             return compositeBuffer;
+        }
+
+        public void Dispose()
+        {
+            backBufferGraphics.Dispose();
+            backBuffer.Dispose();
+            transparency.Dispose();
+
+            foreach (Bitmap tile in tiles)
+            {
+                if (tile != null)
+                {
+                    tile.Dispose();
+                }
+            }
+
+            // The brush tables exist only in the block modes.
+            foreach (Brush[] colors in new Brush[][] { colorGround, colorWalls })
+            {
+                if (colors != null)
+                {
+                    foreach (Brush brush in colors)
+                    {
+                        if (brush != null)
+                        {
+                            brush.Dispose();
+                        }
+                    }
+                }
+            }
         }
     }
 }

@@ -24,25 +24,27 @@ namespace Lanvavia.MapPreviewMaker.Runtime
 
         public Bitmap GetPreview(string map, PreviewType type, PixelFormat pixelFormat)
         {
-            MakePreviewCommand command = new MakePreviewCommand(this.GameDirectory, map, type, pixelFormat);
-
-            return command.GetPreview();
+            using (MakePreviewCommand command = new MakePreviewCommand(this.GameDirectory, map, type, pixelFormat))
+            {
+                return command.GetPreview();
+            }
         }
 
         public void SavePreview(string map, string targetFile, PreviewType type)
         {
-            Bitmap bitmap = GetPreview(map, type);
-
-            // The bitmap is not disposed after saving. Save picks the format from defaults, not
-            // from the file extension.
-            bitmap.Save(targetFile);
+            using (Bitmap bitmap = GetPreview(map, type))
+            {
+                // Save picks the format from defaults, not from the file extension.
+                bitmap.Save(targetFile);
+            }
         }
 
         public void SavePreview(string map, string targetFile, PreviewType type, PixelFormat pixelFormat)
         {
-            Bitmap bitmap = GetPreview(map, type, pixelFormat);
-
-            bitmap.Save(targetFile);
+            using (Bitmap bitmap = GetPreview(map, type, pixelFormat))
+            {
+                bitmap.Save(targetFile);
+            }
         }
 
         public string GameDirectory

@@ -293,65 +293,79 @@ namespace MinimapMakerPlugin
 			this.Enabled = false;
 			this.Update();
 
-			PreviewTool previewTool = new PreviewTool();
+			try
+			{
+				PreviewTool previewTool = new PreviewTool();
 			
-			PreviewType previewType = PreviewType.Web;
+				PreviewType previewType = PreviewType.Web;
 
-			if (this.radioButtonHighQuality.Checked)
-			{
-				previewType = PreviewType.Web;
-			}
-			else
-			{
-				previewType = PreviewType.Game;
-			}
-
-			int nMapNum = this.mapList[this.listBoxMaps.SelectedIndex];
-			// Plain concatenation adds no separator, so sLanvaviaFolder must already end with a path
-			// separator for this to name the same file the list was built from.
-			string mapFile = this.sLanvaviaFolder + "nm";
-			mapFile += nMapNum;
-			mapFile += ".map";
-			previewTool.GameDirectory = this.sLanvaviaFolder;
-			Bitmap originalPreview = previewTool.GetPreview(mapFile, previewType);
-
-			if (this.radioButtonImage.Checked)
-			{
-				if (newFileName != "")
+				if (this.radioButtonHighQuality.Checked)
 				{
-					originalPreview.Save(newFileName, saveType);
+					previewType = PreviewType.Web;
 				}
+				else
+				{
+					previewType = PreviewType.Game;
+				}
+
+				int nMapNum = this.mapList[this.listBoxMaps.SelectedIndex];
+				// Plain concatenation adds no separator, so sLanvaviaFolder must already end with a path
+				// separator for this to name the same file the list was built from.
+				string mapFile = this.sLanvaviaFolder + "nm";
+				mapFile += nMapNum;
+				mapFile += ".map";
+				previewTool.GameDirectory = this.sLanvaviaFolder;
+				Bitmap originalPreview = previewTool.GetPreview(mapFile, previewType);
+
+				if (this.radioButtonImage.Checked)
+				{
+					if (newFileName != "")
+					{
+						originalPreview.Save(newFileName, saveType);
+					}
+				}
+				else
+				{
+					// The minimap is always 1024x512 at 24 bits per pixel, whatever the preview size,
+					// so the preview is stretched to fit.
+					Bitmap bmp = new Bitmap(1024, 512, PixelFormat.Format24bppRgb);
+					System.Drawing.Graphics objBitmap = System.Drawing.Graphics.FromImage(bmp);
+					objBitmap.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
+
+					Rectangle destRect = new Rectangle(0, 0, 1024, 512);
+					objBitmap.DrawImage(originalPreview, destRect, 0, 0, originalPreview.Width, originalPreview.Height, GraphicsUnit.Pixel);
+					objBitmap.Dispose();
+
+					// Each map's minimap is written to artdir\0 as "4" plus the map number, so map 5
+					// becomes "45.bmp" and its thumbnail "45.pc1".
+					string mapImage = this.sLanvaviaFolder + @"\artdir\0\4"  + nMapNum + ".bmp";
+					string mapThumb = this.sLanvaviaFolder + @"\artdir\0\4" + nMapNum + ".pc1";
+
+					using (FileStream mapStream = File.Create(mapImage))
+					{
+						bmp.Save(mapStream, System.Drawing.Imaging.ImageFormat.Bmp);
+					}
+					bmp.Dispose();
+					// The old .pc1 thumbnail is removed after the new bitmap is saved, so a failed
+					// save leaves it untouched.
+					if (File.Exists(mapThumb)) //delete the old thumbnail if it exists
+					{
+						File.Delete(mapThumb);
+					}
+				}
+				originalPreview.Dispose();
+
+				this.statusBar.Text = "Done";
 			}
-			else
+			catch
 			{
-				// The minimap is always 1024x512 at 24 bits per pixel, whatever the preview size,
-				// so the preview is stretched to fit.
-				Bitmap bmp = new Bitmap(1024, 512, PixelFormat.Format24bppRgb);
-				System.Drawing.Graphics objBitmap = System.Drawing.Graphics.FromImage(bmp);
-				objBitmap.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
-
-				Rectangle destRect = new Rectangle(1, 1, 1024, 512);
-				objBitmap.DrawImage(originalPreview, destRect, 1, 1, originalPreview.Width, originalPreview.Height, GraphicsUnit.Pixel);
-
-				// Each map's minimap is written to artdir\0 as "4" plus the map number, so map 5
-				// becomes "45.bmp" and its thumbnail "45.pc1".
-				string mapImage = this.sLanvaviaFolder + @"\artdir\0\4"  + nMapNum + ".bmp";
-				string mapThumb = this.sLanvaviaFolder + @"\artdir\0\4" + nMapNum + ".pc1";
-
-				using (FileStream mapStream = File.Create(mapImage))
-				{
-					bmp.Save(mapStream, System.Drawing.Imaging.ImageFormat.Bmp);
-				}
-				// The old .pc1 thumbnail is removed after the new bitmap is saved, so a failed
-				// save leaves it untouched.
-				if (File.Exists(mapThumb)) //delete the old thumbnail if it exists
-				{
-					File.Delete(mapThumb);
-				}
+				this.statusBar.Text = "";
+				throw;
 			}
-
-			this.statusBar.Text = "Done";
-			this.Enabled = true;
+			finally
+			{
+				this.Enabled = true;
+			}
 		}
 	}
 }

@@ -263,10 +263,10 @@ namespace standardTypes
             if (rK != null)
             {
                 object dir = rK.GetValue("LanvaviaDirectory");
+                rK.Close();
                 if (dir != null)
                 {
                     string dirVal = dir.ToString();
-                    rK.Close();
                     // The saved value already ends in a backslash because FindLanvavia stores it
                     // that way, so no separator is added here.
                     if (File.Exists(dirVal + "lanvavia.ini"))
@@ -279,10 +279,10 @@ namespace standardTypes
             if (rK != null)
             {
                 object dir = rK.GetValue("FolderName");
+                rK.Close();
                 if (dir != null)
                 {
                     string dirVal = dir.ToString();
-                    rK.Close();
                     // The game's FolderName value has no trailing separator, so one is added both
                     // for the check and in the returned path.
                     if (File.Exists(dirVal + "\\lanvavia.ini"))
@@ -314,7 +314,7 @@ namespace standardTypes
                 if (rK != null)
                 {
                     rK.SetValue("LanvaviaDirectory", returnData);
-                    
+                    rK.Close();
                 }
                 return returnData;
 

@@ -129,7 +129,8 @@ namespace Lanvavia.MapPreviewMaker.Runtime
                 }
                 catch (EndOfStreamException)
                 {
-                    // Data that ends before the closing chunk releases the bitmap, as the bounds errors do.
+                    // Data that ends before the closing chunk releases the bitmap, as the bounds
+                    // errors do.
                     bm.UnlockBits(bd);
                     bm.Dispose();
                     throw;

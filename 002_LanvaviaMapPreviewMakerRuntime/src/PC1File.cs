@@ -56,85 +56,74 @@ namespace Lanvavia.MapPreviewMaker.Runtime
                 ushort chunkType;
                 ushort count;
                 int index = 0;
-                try
+                do
                 {
-                    do
+                    ushort header = ReadWord(reader, bm, bd);
+
+                    // The top 2 bits give the chunk kind and the low 14 bits give the count.
+                    // 0x8000 is a transparent run, 0x4000 a literal run, 0xC000 the end of a row,
+                    // and 0 ends the image.
+                    chunkType = (ushort)(header & 0xC000);
+                    count     = (ushort)(header & 0x3FFF);
+
+                    switch (chunkType)
                     {
-                        ushort header = reader.ReadUInt16();
-
-                        // The top 2 bits give the chunk kind and the low 14 bits give the count.
-                        // 0x8000 is a transparent run, 0x4000 a literal run, 0xC000 the end of a row,
-                        // and 0 ends the image.
-                        chunkType = (ushort)(header & 0xC000);
-                        count     = (ushort)(header & 0x3FFF);
-
-                        switch (chunkType)
-                        {
-                            case 0x8000:
+                        case 0x8000:
+                            {
+                                // Bounds are checked before writing, so corrupt data throws
+                                // instead of writing past the locked buffer.
+                                if ((p < start) || (count > end - p))
                                 {
-                                    // Bounds are checked before writing, so corrupt data throws
-                                    // instead of writing past the locked buffer.
-                                    if ((p < start) || (count > end - p))
-                                    {
-                                        bm.UnlockBits(bd);
-                                        bm.Dispose();
-                                        throw new ApplicationException("PC1 pixel data exceeds image bounds.");
-                                    }
-
-                                    index += count;
-
-                                    for (ushort i = 0; i < count; ++i)
-                                    {
-                                        *p = 0;
-                                        ++p;
-                                    }
-                                    continue;
-                                }
-                            case 0x4000:
-                                {
-                                    if ((p < start) || (count > end - p))
-                                    {
-                                        bm.UnlockBits(bd);
-                                        bm.Dispose();
-                                        throw new ApplicationException("PC1 pixel data exceeds image bounds.");
-                                    }
-
-                                    index += count;
-
-                                    for (ushort i = 0; i < count; ++i)
-                                    {
-                                        // Each 5 or 6 bit channel is widened to 8 bits by repeating
-                                        // its top bits, and the pixel is made opaque.
-                                        uint c = reader.ReadUInt16();
-                                        uint r = (c >> 11) & 0x1F;
-                                        uint g = (c >> 5) & 0x3F;
-                                        uint b = c & 0x1F;
-                                        *p = 0xFF000000 | (((r << 3) | (r >> 2)) << 16) | (((g << 2) | (g >> 4)) << 8) | ((b << 3) | (b >> 2));
-                                        ++p;
-                                    }
-                                    continue;
+                                    bm.UnlockBits(bd);
+                                    bm.Dispose();
+                                    throw new ApplicationException("PC1 pixel data exceeds image bounds.");
                                 }
 
-                            case 0xC000:
+                                index += count;
+
+                                for (ushort i = 0; i < count; ++i)
                                 {
-                                    // Moves to the start of the next row. Stride can include padding,
-                                    // so the step is the pixels per stride minus those already
-                                    // written.
-                                    p += (bd.Stride / 4 - index);
-                                    index = 0;
-                                    continue;
+                                    *p = 0;
+                                    ++p;
                                 }
-                        }
-                    } while (chunkType != 0);
-                }
-                catch (EndOfStreamException)
-                {
-                    // Data that ends before the closing chunk releases the bitmap, as the bounds
-                    // errors do.
-                    bm.UnlockBits(bd);
-                    bm.Dispose();
-                    throw;
-                }
+                                continue;
+                            }
+                        case 0x4000:
+                            {
+                                if ((p < start) || (count > end - p))
+                                {
+                                    bm.UnlockBits(bd);
+                                    bm.Dispose();
+                                    throw new ApplicationException("PC1 pixel data exceeds image bounds.");
+                                }
+
+                                index += count;
+
+                                for (ushort i = 0; i < count; ++i)
+                                {
+                                    // Each 5 or 6 bit channel is widened to 8 bits by repeating
+                                    // its top bits, and the pixel is made opaque.
+                                    uint c = ReadWord(reader, bm, bd);
+                                    uint r = (c >> 11) & 0x1F;
+                                    uint g = (c >> 5) & 0x3F;
+                                    uint b = c & 0x1F;
+                                    *p = 0xFF000000 | (((r << 3) | (r >> 2)) << 16) | (((g << 2) | (g >> 4)) << 8) | ((b << 3) | (b >> 2));
+                                    ++p;
+                                }
+                                continue;
+                            }
+
+                        case 0xC000:
+                            {
+                                // Moves to the start of the next row. Stride can include padding,
+                                // so the step is the pixels per stride minus those already
+                                // written.
+                                p += (bd.Stride / 4 - index);
+                                index = 0;
+                                continue;
+                            }
+                    }
+                } while (chunkType != 0);
 
                 bm.UnlockBits(bd);
 
@@ -142,6 +131,23 @@ namespace Lanvavia.MapPreviewMaker.Runtime
             }
 
             return bitmap;
+        }
+
+        /// <summary>
+        /// Data that ends before the closing chunk releases the bitmap, as the bounds errors do.
+        /// </summary>
+        private static ushort ReadWord(BinaryReader reader, Bitmap bm, BitmapData bd)
+        {
+            try
+            {
+                return reader.ReadUInt16();
+            }
+            catch (EndOfStreamException)
+            {
+                bm.UnlockBits(bd);
+                bm.Dispose();
+                throw;
+            }
         }
     }
 }

@@ -329,12 +329,12 @@ namespace MinimapMakerPlugin
 					// The minimap is always 1024x512 at 24 bits per pixel, whatever the preview size,
 					// so the preview is stretched to fit.
 					Bitmap bmp = new Bitmap(1024, 512, PixelFormat.Format24bppRgb);
-					System.Drawing.Graphics objBitmap = System.Drawing.Graphics.FromImage(bmp);
-					objBitmap.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
+					System.Drawing.Graphics objGraphics = System.Drawing.Graphics.FromImage(bmp);
+					objGraphics.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.AntiAlias;
 
 					Rectangle destRect = new Rectangle(0, 0, 1024, 512);
-					objBitmap.DrawImage(originalPreview, destRect, 0, 0, originalPreview.Width, originalPreview.Height, GraphicsUnit.Pixel);
-					objBitmap.Dispose();
+					objGraphics.DrawImage(originalPreview, destRect, 0, 0, originalPreview.Width, originalPreview.Height, GraphicsUnit.Pixel);
+					objGraphics.Dispose();
 
 					// Each map's minimap is written to artdir\0 as "4" plus the map number, so map 5
 					// becomes "45.bmp" and its thumbnail "45.pc1".

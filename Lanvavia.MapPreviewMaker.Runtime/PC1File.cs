@@ -17,8 +17,6 @@ namespace Lanvavia.MapPreviewMaker.Runtime
         /// </summary>
         public static unsafe Bitmap GetBitmap(Stream pc1Stream)
         {
-            Bitmap bitmap;
-
             using (BinaryReader reader = new BinaryReader(pc1Stream))
             {
                 const uint signature = 0x66314350;
@@ -51,7 +49,7 @@ namespace Lanvavia.MapPreviewMaker.Runtime
 
                 uint* p = (uint*)bd.Scan0;
                 uint* start = p;
-                uint* end = start + (long)(bd.Stride / 4) * (long)height;
+                uint* end = start + (long)(bd.Stride / 4) * height;
 
                 ushort chunkType;
                 ushort count;
@@ -127,10 +125,8 @@ namespace Lanvavia.MapPreviewMaker.Runtime
 
                 bm.UnlockBits(bd);
 
-                bitmap = bm;
+                return bm;
             }
-
-            return bitmap;
         }
 
         /// <summary>

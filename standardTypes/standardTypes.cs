@@ -61,8 +61,7 @@ namespace standardTypes
 
         public override void ReadValue()
         {
-            uint currValue;
-            currValue = ini.GetInt(sectionName, keyName, 0, INIFilename);
+            ini.GetInt(sectionName, keyName, 0, INIFilename);
         }
 
         public override void WriteValue()
